@@ -387,7 +387,6 @@ namespace CommonLibrary
             for (int i = 0; i < filterFields.Length; i++)
             {
                 string paramString = filterFields[i].Replace(" ", string.Empty);
-                query += "(" + filterFields[i] + " like @" + paramString + ")and";
                 if (parameters.IndexOf("@" + paramString) == -1)
                     parameters.AddWithValue("@" + paramString, filterFieldValues[i]);
                 else
@@ -396,7 +395,9 @@ namespace CommonLibrary
                     while (parameters.IndexOf("@" + paramString + x) != -1)
                         x++;
                     parameters.AddWithValue("@" + paramString + x, filterFieldValues[i]);
+                    paramString += x;
                 }
+                query += "(" + filterFields[i] + " like @" + paramString + ")and";
             }
             query = query.Remove(query.Length - "and".Length);
             Command.CommandText = query;
