@@ -262,6 +262,7 @@ class Session
     {
         var rows = new List<object[]>();
         var types = new byte[reader.FieldCount];
+        var plp = new bool[reader.FieldCount]; // text over 4000 characters goes as nvarchar(max)
         Array.Fill(types, (byte)0x26);
         while (reader.Read())
         {
@@ -270,13 +271,17 @@ class Session
             rows.Add(row);
             for (int c = 0; c < row.Length; c++)
                 if (row[c] is double && types[c] == 0x26) types[c] = 0x6D;
-                else if (!(row[c] is long || row[c] is double || row[c] is DBNull)) types[c] = 0xE7;
+                else if (!(row[c] is long || row[c] is double || row[c] is DBNull))
+                {
+                    types[c] = 0xE7;
+                    plp[c] |= row[c] is string text && text.Length > 4000;
+                }
         }
         w.Write((byte)0x81); w.Write((ushort)types.Length);
         for (int c = 0; c < types.Length; c++)
         {
             w.Write(0); w.Write((ushort)0x0009); w.Write(types[c]);
-            if (types[c] == 0xE7) { w.Write((ushort)8000); w.Write(Collation); }
+            if (types[c] == 0xE7) { w.Write((ushort)(plp[c] ? 0xFFFF : 8000)); w.Write(Collation); }
             else w.Write((byte)8);
             string name = reader.GetName(c);
             w.Write((byte)name.Length); w.Write(Bytes(name));
@@ -288,8 +293,18 @@ class Session
                 if (types[c] == 0xE7)
                 {
                     byte[] text = row[c] is DBNull ? null : Bytes(Convert.ToString(row[c], System.Globalization.CultureInfo.InvariantCulture));
-                    w.Write((ushort)(text == null ? 0xFFFF : text.Length));
-                    if (text != null) w.Write(text);
+                    if (!plp[c])
+                    {
+                        w.Write((ushort)(text == null ? 0xFFFF : text.Length));
+                        if (text != null) w.Write(text);
+                    }
+                    else if (text == null) w.Write(-1L);
+                    else
+                    {
+                        w.Write((long)text.Length);
+                        if (text.Length > 0) { w.Write(text.Length); w.Write(text); }
+                        w.Write(0); // the last chunk
+                    }
                 }
                 else if (row[c] is DBNull) w.Write((byte)0);
                 else if (types[c] == 0x26) { w.Write((byte)8); w.Write((long)row[c]); }
