@@ -15,8 +15,8 @@ namespace Tests
         public void ShowsADateInThePersianAndHijriCalendars()
         {
             Assert.Equal("1399/01/01", new DateConvertor(Nowruz, false).ToFarsiDate(false));
-            Assert.Equal("26/07/1441 8:5", new DateConvertor(Nowruz, true).ToHijriDate(true));
-            Assert.Equal("01/01/1399 8:5", new DateConvertor(Nowruz, true).ToOtherDate(DateType.خورشيدي, true));
+            Assert.Equal("26/07/1441 8:05", new DateConvertor(Nowruz, true).ToHijriDate(true));
+            Assert.Equal("01/01/1399 8:05", new DateConvertor(Nowruz, true).ToOtherDate(DateType.خورشيدي, true));
             Assert.Equal("1441/07/26", new DateConvertor(Nowruz, false).ToOtherDate(DateType.قمري, false));
             Assert.Equal("", new DateConvertor(Nowruz, false).ToOtherDate(DateType.میلادي, true));
         }

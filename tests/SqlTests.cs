@@ -113,6 +113,8 @@ namespace Tests
                 var people = new SQLCollection(connection, "Updates");
                 people.Update("Name", "Reza", "City,Age", "Yazd,26");
                 Assert.Equal(1, Count(people, "City", "Yazd"));
+                people.Update("Name", "Sara", "Name,City", "Mina,Qom");
+                Assert.Equal(1, Count(people, "Name", "Mina"));
                 // the filter field is also set: Ali is renamed to Reza, and the old Reza stays as he is
                 people.Update("Name", "Ali", "Name,Age", new ArrayList { "Reza", 31 });
                 Assert.Equal(0, Count(people, "Name", "Ali"));
@@ -127,10 +129,10 @@ namespace Tests
             using (var connection = People("Job10", "create procedure Job10ByCity @City nvarchar(50) as select Name from Job10 where City = @City order by Name"))
             {
                 var parameters = new ArrayList { "@City" };
-                var values = new ArrayList { "Tehran" };
-                Assert.Equal("Ali", new SQLCollection(connection).Select("Job10ByCity", parameters, values, true));
-                Assert.Equal(new[] { "Ali", "Sara" }, Names(new SQLCollection(connection).Select("Job10ByCity", parameters, values, false)));
-                Assert.Equal(2, new SQLCollection(connection).Select("Job10ByCity", parameters, values).Rows.Count);
+                var procedures = new SQLCollection(connection);
+                Assert.Equal("Ali", procedures.Select("Job10ByCity", parameters, new ArrayList { "Tehran" }, true));
+                Assert.Equal(new[] { "Ali", "Sara" }, Names(procedures.Select("Job10ByCity", parameters, new ArrayList { "Tehran" }, false)));
+                Assert.Equal(1, procedures.Select("Job10ByCity", parameters, new ArrayList { "Shiraz" }).Rows.Count);
             }
         }
 

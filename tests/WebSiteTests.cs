@@ -24,7 +24,8 @@ namespace Tests
             Assert.EndsWith("\\Download\\" + session + "\\", download);
             Assert.True(Directory.Exists(upload.Replace('\\', '/')), upload);
             Assert.True(Directory.Exists(download.Replace('\\', '/')), download);
-            Assert.Equal(download, Line(page, "Session[\"UploadPath\"]: "));
+            Assert.Equal(upload, Line(page, "Session[\"UploadPath\"]: "));
+            Assert.Equal(download, Line(page, "Session[\"DownloadPath\"]: "));
         }
 
         static string Line(string page, string label)

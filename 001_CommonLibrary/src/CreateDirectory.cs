@@ -36,8 +36,10 @@ namespace CommonLibrary
             directoryName = page.Session.SessionID;
             fullDirectory = basePath + directoryName + "\\";
             System.IO.Directory.CreateDirectory(fullDirectory);
-            page.Session["DownloadPath"] = fullDirectory;
-            page.Session["UploadPath"] = fullDirectory;
+            if (!DownOrUp)
+                page.Session["DownloadPath"] = fullDirectory;
+            else
+                page.Session["UploadPath"] = fullDirectory;
         }
     }
 }

@@ -100,7 +100,7 @@ namespace CommonLibrary
                 {
                     date += " ";
                     date += hour.ToString();
-                    date += ":" + minute.ToString();
+                    date += ":" + minute.ToString("00");
                 }
             }
             else
@@ -112,7 +112,7 @@ namespace CommonLibrary
                 {
                     date += " ";
                     date += hour.ToString();
-                    date += ":" + minute.ToString();
+                    date += ":" + minute.ToString("00");
                 }
             }
             return date;

@@ -292,11 +292,11 @@ namespace CommonLibrary
             query += ") values (";
             for (int i = 0; i < fieldValues.Length; i++)
             {
-                query += "@" + fields[i] + ",";
-                parameters.AddWithValue("@" + fields[i], fieldValues[i]);
+                query += "@" + fields[i].Replace(" ", string.Empty) + ",";
+                parameters.AddWithValue("@" + fields[i].Replace(" ", string.Empty), fieldValues[i]);
             }
             query = query.Remove(query.Length - ",".Length);
-            query += ") select isnull(@@Identity,0)";
+            query += ") select isnull(SCOPE_IDENTITY(),0)";
             Command.CommandText = query;
             return int.Parse(Command.ExecuteScalar().ToString());
 
@@ -319,12 +319,12 @@ namespace CommonLibrary
             query += ") values (";
             for (int i = 0; i < FieldValues.Count; i++)
             {
-                query += "@" + fields[i] + ",";
-                parameters.AddWithValue("@" + fields[i], FieldValues[i]);
+                query += "@" + fields[i].Replace(" ", string.Empty) + ",";
+                parameters.AddWithValue("@" + fields[i].Replace(" ", string.Empty), FieldValues[i]);
             }
             query = query.Remove(query.Length - ",".Length);
             if (withIdentity)
-                query += ") select isnull(@@Identity,0)";
+                query += ") select isnull(SCOPE_IDENTITY(),0)";
             else
                 query += ")";
             Command.CommandText = query;
@@ -349,38 +349,8 @@ namespace CommonLibrary
             string query = "update " + TableName + " set ";
             for (int i = 0; i < fields.Length; i++)
             {
-                query += fields[i] + "=@" + fields[i] + ",";
-                parameters.AddWithValue("@" + fields[i], fieldValues[i]);
-            }
-            query = query.Remove(query.Length - ",".Length);
-            query += " where ";
-            for (int i = 0; i < filterFields.Length; i++)
-            {
-                string paramString = filterFields[i].Replace(" ", string.Empty);
-                query += "(" + filterFields[i] + " like @" + paramString + ")and";
-                parameters.AddWithValue("@" + paramString, filterFieldValues[i]);
-            }
-            query = query.Remove(query.Length - "and".Length);
-            Command.CommandText = query;
-            Command.ExecuteNonQuery();
-            return 1;
-
-        }
-        public int Update(string FilterFields, string FilterFieldValues, string Fields, ArrayList FieldValues)
-        {
-            Command.Parameters.Clear();
-            SqlParameterCollection parameters = Command.Parameters;
-
-            string[] fields = Fields.Split(spliter);
-            string[] filterFields = FilterFields.Split(spliter);
-            string[] filterFieldValues = FilterFieldValues.Split(spliter);
-
-
-            string query = "update " + TableName + " set ";
-            for (int i = 0; i < FieldValues.Count; i++)
-            {
-                query += fields[i] + "=@" + fields[i] + ",";
-                parameters.AddWithValue("@" + fields[i], FieldValues[i]);
+                query += fields[i] + "=@" + fields[i].Replace(" ", string.Empty) + ",";
+                parameters.AddWithValue("@" + fields[i].Replace(" ", string.Empty), fieldValues[i]);
             }
             query = query.Remove(query.Length - ",".Length);
             query += " where ";
@@ -401,8 +371,45 @@ namespace CommonLibrary
             }
             query = query.Remove(query.Length - "and".Length);
             Command.CommandText = query;
-            Command.ExecuteNonQuery();
-            return 1;
+            return Command.ExecuteNonQuery();
+
+        }
+        public int Update(string FilterFields, string FilterFieldValues, string Fields, ArrayList FieldValues)
+        {
+            Command.Parameters.Clear();
+            SqlParameterCollection parameters = Command.Parameters;
+
+            string[] fields = Fields.Split(spliter);
+            string[] filterFields = FilterFields.Split(spliter);
+            string[] filterFieldValues = FilterFieldValues.Split(spliter);
+
+
+            string query = "update " + TableName + " set ";
+            for (int i = 0; i < FieldValues.Count; i++)
+            {
+                query += fields[i] + "=@" + fields[i].Replace(" ", string.Empty) + ",";
+                parameters.AddWithValue("@" + fields[i].Replace(" ", string.Empty), FieldValues[i]);
+            }
+            query = query.Remove(query.Length - ",".Length);
+            query += " where ";
+            for (int i = 0; i < filterFields.Length; i++)
+            {
+                string paramString = filterFields[i].Replace(" ", string.Empty);
+                if (parameters.IndexOf("@" + paramString) == -1)
+                    parameters.AddWithValue("@" + paramString, filterFieldValues[i]);
+                else
+                {
+                    int x = 0;
+                    while (parameters.IndexOf("@" + paramString + x) != -1)
+                        x++;
+                    parameters.AddWithValue("@" + paramString + x, filterFieldValues[i]);
+                    paramString += x;
+                }
+                query += "(" + filterFields[i] + " like @" + paramString + ")and";
+            }
+            query = query.Remove(query.Length - "and".Length);
+            Command.CommandText = query;
+            return Command.ExecuteNonQuery();
 
         }
 
@@ -425,14 +432,14 @@ namespace CommonLibrary
             }
             query = query.Remove(query.Length - "and".Length);
             Command.CommandText = query;
-            Command.ExecuteNonQuery();
-            return 0;
+            return Command.ExecuteNonQuery();
 
         }
         #endregion
         #region [StoredProcedure]
         public object Select(string StoredProcedureName, ArrayList Params, ArrayList ParamValues, bool scalar)
         {
+            Command.Parameters.Clear();
             Command.CommandText = StoredProcedureName;
             for (int i = 0; i < Params.Count; i++)
                 Command.Parameters.AddWithValue(Params[i].ToString(), ParamValues[i]);
@@ -444,6 +451,7 @@ namespace CommonLibrary
 
         public DataTable Select(string StoredProcedureName, ArrayList Params, ArrayList ParamValues)
         {
+            Command.Parameters.Clear();
             Command.CommandText = StoredProcedureName;
             for (int i = 0; i < Params.Count; i++)
                 Command.Parameters.AddWithValue(Params[i].ToString(), ParamValues[i]);

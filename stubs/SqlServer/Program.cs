@@ -170,6 +170,8 @@ class Session
         {
             string parameter = Text(r.ReadBytes(2 * r.ReadByte()));
             r.ReadByte(); // status
+            if (parameter != "" && parameters.Exists(p => string.Equals(p.ParameterName, parameter, StringComparison.OrdinalIgnoreCase)))
+                throw new InvalidOperationException("Parameter '" + parameter + "' was supplied multiple times.");
             parameters.Add(new SqliteParameter(parameter.StartsWith("@") ? parameter : "@" + parameter, Value(r) ?? DBNull.Value));
         }
         string sql;
@@ -254,7 +256,7 @@ class Session
     static string Translate(string sql)
     {
         sql = Regex.Replace(sql, @"\bisnull\s*\(", "ifnull(", Options);
-        sql = Regex.Replace(sql, @"@@identity\b", "last_insert_rowid()", Options);
+        sql = Regex.Replace(sql, @"\bscope_identity\s*\(\s*\)", "last_insert_rowid()", Options);
         return Regex.Replace(sql, @"^(\s*insert\b.*?\bvalues\b.*\))\s*(?=select\b)", "$1; ", Options);
     }
 
