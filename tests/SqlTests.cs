@@ -53,9 +53,9 @@ namespace Tests
         [Fact]
         public void TableQueriesInsertSelectUpdateAndDelete()
         {
-            using (var connection = People("Job9"))
+            using (var connection = People("Queries"))
             {
-                var people = new SQLCollection(connection, "Job9");
+                var people = new SQLCollection(connection, "Queries");
                 int id = people.Insert("Name,City,Age", "Mina,Tabriz,19");
                 Assert.Equal(4, id);
                 people.Update("Id", id.ToString(), "City", "Karaj");
@@ -126,29 +126,29 @@ namespace Tests
         [Fact]
         public void StoredProcedureAsScalarReaderAndTable()
         {
-            using (var connection = People("Job10", "create procedure Job10ByCity @City nvarchar(50) as select Name from Job10 where City = @City order by Name"))
+            using (var connection = People("Procedures", "create procedure ProceduresByCity @City nvarchar(50) as select Name from Procedures where City = @City order by Name"))
             {
                 var parameters = new ArrayList { "@City" };
                 var procedures = new SQLCollection(connection);
-                Assert.Equal("Ali", procedures.Select("Job10ByCity", parameters, new ArrayList { "Tehran" }, true));
-                Assert.Equal(new[] { "Ali", "Sara" }, Names(procedures.Select("Job10ByCity", parameters, new ArrayList { "Tehran" }, false)));
-                Assert.Equal(1, procedures.Select("Job10ByCity", parameters, new ArrayList { "Shiraz" }).Rows.Count);
+                Assert.Equal("Ali", procedures.Select("ProceduresByCity", parameters, new ArrayList { "Tehran" }, true));
+                Assert.Equal(new[] { "Ali", "Sara" }, Names(procedures.Select("ProceduresByCity", parameters, new ArrayList { "Tehran" }, false)));
+                Assert.Equal(1, procedures.Select("ProceduresByCity", parameters, new ArrayList { "Shiraz" }).Rows.Count);
             }
         }
 
         [Fact]
         public void TransactionCommitKeepsAndRollbackDrops()
         {
-            using (var connection = People("Job11", "create procedure Job11Add @Name nvarchar(50) as insert into Job11 (Name) values (@Name)"))
+            using (var connection = People("Transactions", "create procedure TransactionsAdd @Name nvarchar(50) as insert into Transactions (Name) values (@Name)"))
             {
                 var transaction = connection.BeginTransaction();
-                new SQLCollection(connection, transaction, "Job11").Insert("Name,City,Age", "Mina,Tabriz,19");
+                new SQLCollection(connection, transaction, "Transactions").Insert("Name,City,Age", "Mina,Tabriz,19");
                 transaction.Commit();
                 transaction = connection.BeginTransaction();
-                new SQLCollection(connection, transaction, "Job11").Delete("Name", "Ali");
-                new SQLCollection(connection, transaction).Select("Job11Add", new ArrayList { "@Name" }, new ArrayList { "Omid" }, true);
+                new SQLCollection(connection, transaction, "Transactions").Delete("Name", "Ali");
+                new SQLCollection(connection, transaction).Select("TransactionsAdd", new ArrayList { "@Name" }, new ArrayList { "Omid" }, true);
                 transaction.Rollback();
-                var people = new SQLCollection(connection, "Job11");
+                var people = new SQLCollection(connection, "Transactions");
                 Assert.Equal(1, Count(people, "Name", "Mina"));
                 Assert.Equal(1, Count(people, "Name", "Ali"));
                 Assert.Equal(0, Count(people, "Name", "Omid"));
@@ -158,9 +158,9 @@ namespace Tests
         [Fact]
         public void SqlDataSourceSelectsTheProcedureRows()
         {
-            using (var connection = People("Job8", "create procedure Job8ByCity @City nvarchar(50) as select Name from Job8 where City = @City order by Name"))
+            using (var connection = People("DataSource", "create procedure DataSourceByCity @City nvarchar(50) as select Name from DataSource where City = @City order by Name"))
             {
-                SqlDataSource source = SqlBridge.GetSelectResult(connection, "Job8ByCity", new ArrayList { "City" }, new ArrayList { "Tehran" });
+                SqlDataSource source = SqlBridge.GetSelectResult(connection, "DataSourceByCity", new ArrayList { "City" }, new ArrayList { "Tehran" });
                 var rows = (DataView)source.Select(DataSourceSelectArguments.Empty);
                 Assert.Equal(new[] { "Ali", "Sara" }, rows.Cast<DataRowView>().Select(r => (string)r["Name"]));
             }
