@@ -66,7 +66,7 @@ namespace CommonLibrary
                         price = ",00" + x.ToString() + price;
                     else
                         price = "," + x.ToString() + price;
-                curr = (double)Math.Truncate(curr / 1000);
+                curr = Math.Truncate(curr / 1000);
             }
             price = curr.ToString() + price + minus;
             return price;
@@ -92,8 +92,7 @@ namespace CommonLibrary
                 Type type = src_ctl.GetType();
 
                 // create a new instance of the control.
-                Object obj = Activator.CreateInstance(type);
-                Control ctl = (Control)obj;
+                Control ctl = (Control)Activator.CreateInstance(type);
 
                 if (ctl is CheckBox == false)
                 {
