@@ -118,29 +118,28 @@ namespace CommonLibrary
             return date;
         }
 
-        private int[] dateSpliter()
+        private int[] SplitDate()
         {
-            char[] comSpliter = new char[] { DateSpliter };
-            string[] sh=date.Split(comSpliter);
-            int[] a=new int[sh.Length];
+            string[] parts=date.Split(DateSpliter);
+            int[] a=new int[parts.Length];
             if (rightToLeft)
             {
-                a[2]=int.Parse(sh[0]);
-                a[1]=int.Parse(sh[1]);
-                a[0]=int.Parse(sh[2]);
+                a[2]=int.Parse(parts[0]);
+                a[1]=int.Parse(parts[1]);
+                a[0]=int.Parse(parts[2]);
             }
             else
             {
-                a[0]=int.Parse(sh[0]);
-                a[1]=int.Parse(sh[1]);
-                a[2]=int.Parse(sh[2]);
+                a[0]=int.Parse(parts[0]);
+                a[1]=int.Parse(parts[1]);
+                a[2]=int.Parse(parts[2]);
             }
             return a;
         }
 
         public DateTime ToDateTime()
         {
-            int[] a = dateSpliter();
+            int[] a = SplitDate();
             switch (dateType)
             {
                 case DateType.خورشيدي:
