@@ -98,7 +98,6 @@ namespace CommonLibrary
         public DataTable Select(string Fields, string Filter)
         {
             Command.Parameters.Clear();
-            SqlParameterCollection parameters = Command.Parameters;
 
             string query = "select " + Fields + " ";
             query += "from " + TableName + " ";
@@ -118,7 +117,6 @@ namespace CommonLibrary
         public SqlDataReader Select(string Fields, string Filter, bool reader)
         {
             Command.Parameters.Clear();
-            SqlParameterCollection parameters = Command.Parameters;
 
             string query = "select " + Fields + " ";
             query += "from " + TableName + " ";
