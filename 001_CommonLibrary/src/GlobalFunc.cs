@@ -60,12 +60,12 @@ namespace CommonLibrary
             {
                 double x = curr - (Math.Truncate(curr / 1000)) * 1000;
                 if ((x < 100) && (x >= 10))
-                    price = ",0" + x.ToString() + price;
+                    price = PriceSpliter + "0" + x.ToString() + price;
                 else
                     if (x < 10)
-                        price = ",00" + x.ToString() + price;
+                        price = PriceSpliter + "00" + x.ToString() + price;
                     else
-                        price = "," + x.ToString() + price;
+                        price = PriceSpliter + x.ToString() + price;
                 curr = Math.Truncate(curr / 1000);
             }
             price = curr.ToString() + price + minus;
